@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -109,16 +108,18 @@ namespace tests
         public void ShutdownEndsTheDispatcherOfTheCallingThread()
         {
             DispatcherTimer timer = null;
+            Dispatcher dispatcher = null;
             Thread thread = new Thread(() =>
             {
                 V8ObjectImp wpf = Load(new V8());
                 timer = (DispatcherTimer)wpf.Call("DispatcherTimer");
-                Assert.Same(Dispatcher.CurrentDispatcher, timer.Dispatcher);
+                dispatcher = Dispatcher.CurrentDispatcher;
                 wpf.Call("Shutdown");
             });
             thread.Start();
             thread.Join();
-            Assert.True(timer.Dispatcher.HasShutdownStarted);
+            Assert.Same(dispatcher, timer.Dispatcher);
+            Assert.True(dispatcher.HasShutdownStarted);
         }
     }
 }
