@@ -211,7 +211,7 @@ namespace valratia.plugin.net.bridge.UI
                 System.Windows.Forms.DialogResult output = saveFileDialog.ShowDialog();
                 if (output == System.Windows.Forms.DialogResult.OK && saveFileDialog.FileName != "")
                 {
-                    FileStream file = (FileStream)saveFileDialog.OpenFile();
+                    Stream file = saveFileDialog.OpenFile();
                     System.Windows.Forms.RichTextBox rtf = new System.Windows.Forms.RichTextBox();
 
                     try
@@ -228,13 +228,13 @@ namespace valratia.plugin.net.bridge.UI
                     {
                         case 1:
                             {
-                                byte[] rtfByte = new UTF8Encoding(true).GetBytes(rtf.Rtf.ToString());
+                                byte[] rtfByte = new UTF8Encoding(true).GetBytes(rtf.Rtf);
                                 file.Write(rtfByte, 0, rtfByte.Length);
                                 break;
                             }
                         case 2:
                             {
-                                byte[] txtByte = new UTF8Encoding(true).GetBytes(rtf.Text.ToString());
+                                byte[] txtByte = new UTF8Encoding(true).GetBytes(rtf.Text);
                                 file.Write(txtByte, 0, txtByte.Length);
                                 break;
                             }
