@@ -319,15 +319,12 @@ namespace valratia.plugin.net.bridge.UI
             fmtRange.chrg.cpMax = rtfBox.SelectedText.Length;
             fmtRange.chrg.cpMin = currentPrintedCharacter;
 
-            IntPtr res = IntPtr.Zero;
-            IntPtr wparam = IntPtr.Zero;
-            wparam = new IntPtr(1);
+            IntPtr wparam = new IntPtr(1);
 
-            IntPtr lparam = IntPtr.Zero;
-            lparam = Marshal.AllocCoTaskMem(Marshal.SizeOf(fmtRange));
+            IntPtr lparam = Marshal.AllocCoTaskMem(Marshal.SizeOf(fmtRange));
             Marshal.StructureToPtr(fmtRange, lparam, false);
 
-            res = SendMessage(rtfBox.Handle, EM_FORMATRANGE, wparam, lparam);
+            IntPtr res = SendMessage(rtfBox.Handle, EM_FORMATRANGE, wparam, lparam);
             currentPrintedCharacter = res.ToInt32();
 
             Marshal.FreeCoTaskMem(lparam);
